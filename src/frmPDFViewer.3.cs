@@ -4,12 +4,8 @@ using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
-using O2S.Components.PDF4NET;
-using O2S.Components.PDFRender4NET;
 using O2S.Components.PDFView4NET;
-using O2S.Components.PDFView4NET.Printing;
 using WMsg;
-using WSecurity;
 using Shared.NucleusEnumerators;
 using System.Drawing.Text;
 

@@ -7,8 +7,6 @@ using System.Drawing.Printing;
 using System.Text;
 using O2S.Components.PDFView4NET;
 using O2S.Components.PDFView4NET.Annotations;
-using O2S.Components.PDF4NET.TextSearch;
-using O2S.Components.PDFView4NET.Action;
 
 namespace PDFViewer
 {

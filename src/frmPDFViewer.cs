@@ -1,6 +1,7 @@
 using O2S.Components.PDFView4NET;
 using O2S.Components.PDFView4NET.Annotations;
 using PDFViewer;
+using Shared;
 using System;
 using System.IO;
 using System.Data;
@@ -12,6 +13,63 @@ namespace PDFViewer
     public partial class frmPDFViewer : Form, IMessageFilter
     {
         private PDFDocument pdfView;
+
+        #region Fields
+        private PDFViewInfo moViewInf;
+        private Tools oTools;
+        private DataSet oDsLogData;
+        // Annotation IDs placed in this session, with their parent and stamp number.
+        private DataTable oDtlogTemp;
+        private int iStampID;
+        private string sParentId;
+        private bool bUserInteractiveMode;
+        private PDFAnnotation selectedAnnotation;
+        private int iPageNo;
+        private string sZoom;
+        private int iDocId;
+        private int iFile_Id;
+        private int iName;
+        private bool bCalledFromTransmital;
+        private bool bSeal;
+        private string sStampImageFilePath;
+        private int pageRotationStamp;
+        private bool b;
+        private System.Drawing.Bitmap c;
+        private string sFileName;
+
+        private enum eTrnStrRes
+        {
+            Success = 1,
+            Error = -1
+        }
+        #endregion
+
+        public int ShowPrint { get; set; }
+        public int SaveSecurity { get; set; }
+
+        /// <summary>
+        /// Setting it loads that file into the viewer.
+        /// </summary>
+        public string FileName
+        {
+            get { return sFileName; }
+            set
+            {
+                sFileName = value;
+                pdfView.Load(sFileName);
+            }
+        }
+
+        // The caller's login name is the user a "Signed by" stamp names.
+        private string Username
+        {
+            get { return moViewInf.LoginUser; }
+        }
+
+        private bool bHasImage
+        {
+            get { return !string.IsNullOrEmpty(moViewInf.ImageLocation); }
+        }
         public bool bForStamp
         {
             get { return b; }
@@ -22,6 +80,12 @@ namespace PDFViewer
             get { return c; }
             set { c = value; }
         }
+        public frmPDFViewer(ref Tools oTools)
+        {
+            this.oTools = oTools;
+            InitializeComponent();
+        }
+
         public frmPDFViewer(PDFViewInfo oVInf)
         {
             // The view info must be stored before InitializeComponent, because the loading methods
@@ -31,6 +95,11 @@ namespace PDFViewer
 
 
             InitializeComponent();
+        }
+
+        public bool PreFilterMessage(ref Message m)
+        {
+            return false;
         }
 
         public void View()
@@ -154,9 +223,9 @@ namespace PDFViewer
                 moViewInf.bShowImageStampedPdfFile = true;
                 oDsLogData = moViewInf.StamplogData;
                 pdfView.Load(moViewInf.FilePath);
-                // ImageLocation is kept and restored because AddExistingStampToPDF may change it.
+                // ImageLocation is kept and restored because AddExistingStampToPDF_Signature changes it.
                 string s = moViewInf.ImageLocation;
-                AddExistingStampToPDF();
+                AddExistingStampToPDF_Signature();
                 moViewInf.ImageLocation = s;
                 this.ShowDialog();
 
