@@ -12,15 +12,17 @@ namespace PDFViewer.Tests
         [Fact]
         public void StampText_SavesFreeTextIntoStampDir()
         {
-            string sPdf = Helpers.WritePdf(1);
+            string sPdf = Helpers.WritePdf(1, 0);
             PDFViewInfo oInfo = new PDFViewInfo { FilePath = sPdf, StampText = "Approved", StampLocationRectangle = new Rectangle(50, 100, 120, 30) };
 
             new frmPDFViewer(oInfo).StampText();
 
             Assert.True(oInfo.bSuccess);
             Assert.Equal(Path.Combine(Path.GetTempPath(), "StampDir", Path.GetFileName(sPdf)), oInfo.SavedPath);
-            SavedAnnotation oText = Helpers.ReadAnnotations(oInfo.SavedPath).Single();
-            Assert.Equal("/FreeText", oText.sSubtype);
+            List<SavedAnnotation> oList = Helpers.ReadAnnotations(oInfo.SavedPath);
+            // The note already in the file stays.
+            Assert.Equal(new[] { "/Text", "/FreeText" }, oList.Select(o => o.sSubtype));
+            SavedAnnotation oText = oList[1];
             Assert.Equal("Approved", oText.sContents);
             Assert.Equal(new RectangleF(50, 100, 120, 30), oText.oRect);
         }
@@ -52,14 +54,27 @@ namespace PDFViewer.Tests
         }
 
         [Fact]
-        public void StampImage_MissingImage_FailsAndLogs()
+        public void StampImage_KeepImageSize_UsesTheImageSize()
         {
-            string sLog = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PDfView4Net_Errorlog.txt");
+            PDFViewInfo oInfo = new PDFViewInfo { FilePath = Helpers.WritePdf(1), ImageLocation = Helpers.WriteImage(40, 20), SavedPath = Path.GetTempFileName(), StampLocationRectangle = new Rectangle(50, 100, 80, 80), KeepImageSizeAsStampsize = true };
+
+            new frmPDFViewer(oInfo).StampImage();
+
+            Assert.Equal(new Rectangle(50, 100, 40, 20), oInfo.StampLocationRectangle);
+            Assert.Equal(new RectangleF(50, 100, 40, 20), Helpers.ReadAnnotations(oInfo.SavedPath).Single().oRect);
+        }
+
+        [Theory]
+        [InlineData("StampImage", "PDfView4Net_Errorlog.txt")]
+        [InlineData("AddImageAsStamp_backup", "errorlog.txt")]
+        public void MissingImage_FailsAndLogs(string sCall, string sLogName)
+        {
+            string sLog = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, sLogName);
             File.Delete(sLog);
             PDFViewInfo oInfo = new PDFViewInfo { FilePath = Helpers.WritePdf(1), ImageLocation = "/nonexistent/stamp.png", bShowImageStampedPdfFile = true };
             frmPDFViewer oForm = new frmPDFViewer(oInfo);
 
-            oForm.StampImage();
+            typeof(frmPDFViewer).GetMethod(sCall).Invoke(oForm, null);
             oForm.Close();
 
             Assert.False(oInfo.bSuccess);

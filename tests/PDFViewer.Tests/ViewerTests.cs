@@ -156,11 +156,20 @@ namespace PDFViewer.Tests
                 Mouse(oView, "Up", 260, 310);
                 Mouse(oView, "Down", 329, 339);
                 Mouse(oView, "Up", 339, 349);
+                // Right from 0 wraps to 270; left twice goes on through 0 to 90.
+                Field<ToolStripMenuItem>(oForm, "rotateRightToolStripMenuItem").PerformClick();
+                Assert.Equal(270, ds.Tables["LOCATION"].Select("STAMP_ID=1 AND TYPE=0")[0]["ROTATE_ANGLE"]);
                 Field<ToolStripMenuItem>(oForm, "rotateLeftToolStripMenuItem").PerformClick();
+                Field<ToolStripMenuItem>(oForm, "rotateLeftToolStripMenuItem").PerformClick();
+                // The purpose text is logged in its own row.
+                Mouse(oView, "Down", 100, 90);
+                Mouse(oView, "Up", 100, 50);
             });
 
             DataRow oImageRow = ds.Tables["LOCATION"].Select("STAMP_ID=1 AND TYPE=0")[0];
             Assert.Equal(new object[] { 250, 300, 90, 50, 90 }, new[] { "LEFT", "TOP", "WIDTH", "HEIGHT", "ROTATE_ANGLE" }.Select(s => oImageRow[s]));
+            DataRow oPurposeRow = ds.Tables["LOCATION"].Select("STAMP_ID=1 AND TYPE=1")[0];
+            Assert.Equal(new object[] { 50, 40, 200, 20 }, new[] { "LEFT", "TOP", "WIDTH", "HEIGHT" }.Select(s => oPurposeRow[s]));
         }
     }
 }
