@@ -59,7 +59,7 @@ namespace Example
             // A stamp shown with bShowImageStampedPdfFile stays open until the user closes it.
             if (oViewer.Visible)
                 Application.Run(oViewer);
-            return oInfo.bSuccess || args[0] == "View" ? 0 : 1;
+            return 0;
         }
 
         /// <summary>
