@@ -27,7 +27,10 @@ namespace Example
                 return 2;
             }
             if (args[0] == "ShowViewer")
-                return ShowViewer(args[1], args.Length > 2 && args[2] == "panel");
+            {
+                Console.WriteLine("ShowViewer: " + ShowViewer(args[1], args.Length > 2 && args[2] == "panel"));
+                return 0;
+            }
 
             PDFViewInfo oInfo = new PDFViewInfo();
             string sLogPath = null;

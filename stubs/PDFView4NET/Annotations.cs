@@ -43,10 +43,24 @@ namespace O2S.Components.PDFView4NET.Annotations
     public class PDFAnnotation
     {
         internal PdfDictionary oDictionary;
+        private PDFRotationMode oRotation;
 
         public string ID { get; internal set; }
         public DisplayRectangle DisplayRectangle { get; set; }
-        public PDFRotationMode Rotation { get; set; }
+
+        /// <summary>
+        /// A turn on an annotation already on a page is shown at once.
+        /// </summary>
+        public PDFRotationMode Rotation
+        {
+            get { return oRotation; }
+            set
+            {
+                oRotation = value;
+                Page?.Document.OnChanged();
+            }
+        }
+
         public PDFAnnotationFlags Flags { get; set; }
         public string Author { get; set; }
         public string Contents { get; set; }

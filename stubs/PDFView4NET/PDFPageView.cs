@@ -1,9 +1,14 @@
-// Stand-in for the O2S PDFView4NET viewer control, which no registry serves. No PDF renderer is
-// rebuilt here: the page is a white sheet of its size with its annotations drawn on it, and the
-// annotations can be moved and resized with the mouse.
+// Stand-in for the O2S PDFView4NET viewer control, which no registry serves. The page's own
+// content is drawn by Docnet.Core (PDFium), its annotations are drawn over it here, and they can
+// be moved and resized with the mouse.
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using Docnet.Core;
+using Docnet.Core.Models;
+using Docnet.Core.Readers;
 using O2S.Components.PDFView4NET.Annotations;
 
 namespace O2S.Components.PDFView4NET
@@ -20,6 +25,8 @@ namespace O2S.Components.PDFView4NET
         private bool bResizing;
         private Point oDragStart;
         private DisplayRectangle oDragRectangle;
+        // The current page at the current zoom, drawn at the first paint after either changes.
+        private Bitmap oPageImage;
 
         public event EventHandler<AfterAnnotationAddEventArgs> AfterAnnotationAdd;
         public event EventHandler<AfterAnnotationMoveEventArgs> AfterAnnotationMove;
@@ -43,12 +50,14 @@ namespace O2S.Components.PDFView4NET
                 {
                     oDocument.AnnotationAdded -= Document_AnnotationAdded;
                     oDocument.Loaded -= Document_Loaded;
+                    oDocument.Changed -= Document_Changed;
                 }
                 oDocument = value;
                 if (oDocument != null)
                 {
                     oDocument.AnnotationAdded += Document_AnnotationAdded;
                     oDocument.Loaded += Document_Loaded;
+                    oDocument.Changed += Document_Changed;
                 }
                 PageNumber = 0;
             }
@@ -94,12 +103,40 @@ namespace O2S.Components.PDFView4NET
         {
             PDFPage oPage = Page;
             AutoScrollMinSize = oPage == null ? Size.Empty : new Size((int)(oPage.Width * ZoomFactor), (int)(oPage.Height * ZoomFactor));
+            if (oPageImage != null)
+                oPageImage.Dispose();
+            oPageImage = null;
             Invalidate();
+        }
+
+        /// <summary>
+        /// The current page's own content as PDFium draws it at the zoom, one pixel a point at
+        /// 100%; the file's annotations are left out.
+        /// </summary>
+        private Bitmap RenderPage()
+        {
+            using (IDocReader oReader = DocLib.Instance.GetDocReader(oDocument.Bytes, new PageDimensions(ZoomFactor)))
+            using (IPageReader oPageReader = oReader.GetPageReader(iPageNumber))
+            {
+                int iWidth = oPageReader.GetPageWidth();
+                int iHeight = oPageReader.GetPageHeight();
+                Bitmap oBitmap = new Bitmap(iWidth, iHeight, PixelFormat.Format32bppArgb);
+                BitmapData oData = oBitmap.LockBits(new Rectangle(0, 0, iWidth, iHeight), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+                // Four bytes a pixel, blue first, as the bitmap holds them.
+                Marshal.Copy(oPageReader.GetImage(), 0, oData.Scan0, iWidth * iHeight * 4);
+                oBitmap.UnlockBits(oData);
+                return oBitmap;
+            }
         }
 
         private void Document_Loaded(object sender, EventArgs e)
         {
             PageNumber = 0;
+        }
+
+        private void Document_Changed(object sender, EventArgs e)
+        {
+            Invalidate();
         }
 
         private void Document_AnnotationAdded(object sender, AfterAnnotationAddEventArgs e)
@@ -124,15 +161,31 @@ namespace O2S.Components.PDFView4NET
             if (oPage == null)
                 return;
             e.Graphics.FillRectangle(Brushes.White, AutoScrollPosition.X, AutoScrollPosition.Y, (float)oPage.Width * ZoomFactor, (float)oPage.Height * ZoomFactor);
+            if (oPageImage == null)
+                oPageImage = RenderPage();
+            e.Graphics.DrawImage(oPageImage, AutoScrollPosition.X, AutoScrollPosition.Y, oPageImage.Width, oPageImage.Height);
             for (int i = 0; i < oPage.Annotations.Count; i++)
             {
                 PDFAnnotation oAnnotation = oPage.Annotations[i];
                 RectangleF oRect = ToScreen(oAnnotation.DisplayRectangle);
                 PDFStampAnnotation oStamp = oAnnotation as PDFStampAnnotation;
                 PDFFreeTextAnnotation oText = oAnnotation as PDFFreeTextAnnotation;
-                if (oStamp != null && oStamp.Appearance != null)
+                if (oStamp == null && oText == null || oStamp != null && oStamp.Appearance == null)
+                {
+                    e.Graphics.DrawRectangle(Pens.DarkGray, oRect.X, oRect.Y, oRect.Width, oRect.Height);
+                    continue;
+                }
+                // As the saved appearance shows it: a box of the rectangle's size, turned
+                // counter-clockwise by Rotation and fitted into the rectangle.
+                System.Drawing.Drawing2D.GraphicsState oState = e.Graphics.Save();
+                e.Graphics.TranslateTransform(oRect.X + oRect.Width / 2, oRect.Y + oRect.Height / 2);
+                if ((int)oAnnotation.Rotation % 180 != 0)
+                    e.Graphics.ScaleTransform(oRect.Width / oRect.Height, oRect.Height / oRect.Width);
+                e.Graphics.RotateTransform(-(int)oAnnotation.Rotation);
+                oRect.Location = new PointF(-oRect.Width / 2, -oRect.Height / 2);
+                if (oStamp != null)
                     e.Graphics.DrawImage(oStamp.Appearance.Bitmap, oRect);
-                else if (oText != null)
+                else
                 {
                     using (Pen oPen = new Pen(oText.BorderColor.Color, (float)oText.BorderWidth * ZoomFactor))
                         e.Graphics.DrawRectangle(oPen, oRect.X, oRect.Y, oRect.Width, oRect.Height);
@@ -140,8 +193,7 @@ namespace O2S.Components.PDFView4NET
                     using (Brush oBrush = new SolidBrush(oText.TextColor.Color))
                         e.Graphics.DrawString(oText.Contents, oFont, oBrush, oRect);
                 }
-                else
-                    e.Graphics.DrawRectangle(Pens.DarkGray, oRect.X, oRect.Y, oRect.Width, oRect.Height);
+                e.Graphics.Restore(oState);
             }
             if (oDragged != null)
             {
