@@ -60,6 +60,7 @@ namespace PDFViewer
                 // as soon as it closes, so the caller must pass a disposable copy.
                 System.IO.File.SetAttributes(sTargetPath, System.IO.FileAttributes.Hidden);
                 oFormPDF.ShowDialog();
+                oFormPDF.Dispose();
                 System.IO.File.Delete(sTargetPath);
             }
 

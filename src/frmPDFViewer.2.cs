@@ -62,11 +62,8 @@ namespace PDFViewer
                             // the viewer settings. Here the logged row with TYPE 0 is used, and
                             // only 0, 90, 180 and 270 change the rotation; any other stored value
                             // keeps the previous one.
-                            if (oDsLogData != null && oDsLogData.Tables.Count > 0)
+                            if (oDsLogData != null && oDsLogData.Tables.Count > 1)
                             {
-                                // This index assumes the log dataset holds at least two tables;
-                                // with only one table it throws and the catch below records the
-                                // error.
                                 if (oDsLogData.Tables[1].Rows.Count > 0)
                                 {
                                     System.Data.DataRow[] dr = oDsLogData.Tables[1].Select("STAMP_ID=" + iStampID + " AND TYPE = 0" + "");
@@ -139,7 +136,7 @@ namespace PDFViewer
                     {
                         PDFFreeTextAnnotation objText = new PDFFreeTextAnnotation();
 
-                        if (oDsLogData != null && oDsLogData.Tables.Count > 0)
+                        if (oDsLogData != null && oDsLogData.Tables.Count > 1)
                         {
                             if (oDsLogData.Tables[1].Rows.Count > 0)
                             {
@@ -364,15 +361,15 @@ namespace PDFViewer
                     pdfAnnotationCollection = pageView.Document.Pages[i].Annotations;
                     iAnnoCount = pdfAnnotationCollection.Count;
                     // Removes all annotations on each page in range, not only stamps. The count is
-                    // re-read from the page after each removal so the loop stops once the page is
-                    // empty.
+                    // re-read from the page after each removal and clearing, so the loop stops once
+                    // the page is empty.
                     while (iAnnoCount > 0)
                     {
                         PDFAnnotation pdfAnnot = pdfAnnotationCollection[0];
                         pdfAnnot.Page.Annotations.Remove(pdfAnnot);
                         pdfAnnotationCollection = pageView.Document.Pages[i].Annotations;
-                        iAnnoCount = pdfAnnotationCollection.Count;
                         pdfAnnotationCollection.Clear();
+                        iAnnoCount = pdfAnnotationCollection.Count;
                     }
 
                 }
@@ -535,7 +532,10 @@ namespace PDFViewer
                 }
             }
             catch (Exception ex)
-            { }
+            {
+                moViewInf.bSuccess = false;
+                moViewInf.Error = ex.Message.ToString();
+            }
         }
         #endregion
 
@@ -551,7 +551,7 @@ namespace PDFViewer
                 {
                     foreach (System.Data.DataRow dr in oDsLogData.Tables["LOG"].Rows)
                     {
-                        moViewInf.ImageLocation = dr["IMAGE_PATH"].ToString();
+                        moViewInf.ImageLocation = dr["IMAGE_LOCATION"].ToString();
                         moViewInf.AllowOnlyPrintMode = true;
                         iPageNo = int.Parse(dr["PAGE_NO"].ToString());
 
@@ -562,10 +562,11 @@ namespace PDFViewer
                         System.Data.DataRow[] drCoord = oDsLogData.Tables[1].Select("STAMP_ID=" + iStampID + " AND TYPE=" + 0 + "");
                         if (drCoord.Length > 0)
                         {
-                            // This rectangle is not passed on, so the placement comes from the
-                            // current StampLocationRectangle.
+                            // The Add methods read the location from moViewInf, so each logged
+                            // rectangle is set there first.
                             rectStamp = new System.Drawing.Rectangle(int.Parse(drCoord[0]["LEFT"].ToString()), int.Parse(drCoord[0]["TOP"].ToString()),
                                                                         int.Parse(drCoord[0]["WIDTH"].ToString()), int.Parse(drCoord[0]["HEIGHT"].ToString()));
+                            moViewInf.StampLocationRectangle = rectStamp;
                             AddImageAsStamp();
                             drCoord = null;
                         }
@@ -576,6 +577,7 @@ namespace PDFViewer
                         {
                             rectStamp = new System.Drawing.Rectangle(int.Parse(drCoord1[0]["LEFT"].ToString()), int.Parse(drCoord1[0]["TOP"].ToString()),
                                                                         int.Parse(drCoord1[0]["WIDTH"].ToString()), int.Parse(drCoord1[0]["HEIGHT"].ToString()));
+                            moViewInf.StampLocationRectangle = rectStamp;
                             AddTextAsStamb();
                             drCoord1 = null;
                         }
@@ -586,6 +588,7 @@ namespace PDFViewer
                         {
                             rectStamp = new System.Drawing.Rectangle(int.Parse(drCoord2[0]["LEFT"].ToString()), int.Parse(drCoord2[0]["TOP"].ToString()),
                                                                         int.Parse(drCoord2[0]["WIDTH"].ToString()), int.Parse(drCoord2[0]["HEIGHT"].ToString()));
+                            moViewInf.StampLocationRectangle = rectStamp;
                             AddTextAsStamb();
                             drCoord2 = null;
                         }

@@ -66,6 +66,7 @@ namespace PDFViewer
             System.Drawing.FontStyle oFontStyle = System.Drawing.FontStyle.Bold;
             int iWfTeamID = -1;
             bool bSingleFileUploaded = false;
+            Bitmap imgPhoto = null;
             try
             {
                 // In stamp mode the template file is the SIGN_FILE_ID from USER_MSTR, filtered on
@@ -86,7 +87,9 @@ namespace PDFViewer
 
                 // Every later read of ds1.Tables[0].Rows[0] depends on this result. The branch
                 // below chooses between the configured template and the built-in default.
-                oTools.GetData(oTools.Native, sSQL, ref ds1, ref sErr);
+                iRet = oTools.GetData(oTools.Native, sSQL, ref ds1, ref sErr);
+                if (iRet < 1)
+                    throw new Exception(sErr);
 
                 if (ds1 != null && ds1.Tables.Count > 0 && ds1.Tables[0].Rows.Count > 0)
                 {
@@ -96,7 +99,9 @@ namespace PDFViewer
                     // Only ds.Tables[0] is read afterwards. It holds one row per attribute placed
                     // on the stamp, with its position and the workflow flag.
                     sSQL[0] = "*,SELECT STAMP_ID,ATTRIBUTE_ID,ATTRIBUTE,FONT_SIZE,X_AXIS,Y_AXIS,IS_WF_ATTRIBUTE FROM STAMP_CONFIGURATION WHERE STAMP_ID = " + iStampID;
-                    oTools.GetData(oTools.Native, sSQL, ref ds, ref sErr);
+                    iRet = oTools.GetData(oTools.Native, sSQL, ref ds, ref sErr);
+                    if (iRet < 1)
+                        throw new Exception(sErr);
 
                     // The folder is wiped and recreated on every call, so files copied there by an
                     // earlier stamp do not survive into this one.
@@ -161,7 +166,9 @@ namespace PDFViewer
                                 // source can be stamped.
                                 sSQL[0] += @" UNION ALL SELECT WTSD.STAGE_NAME, WRRH.SENT_TO,UM.DESIGNATION,UM.INITIAL,D.CLOSED_ON,DM.DISPLN_NAME  FROM   DOC_INFO DI  INNER JOIN WBS_OBJECTS WO ON WO.OBJECT_ID = DI.IDOC_ID AND WO.LINK_TYPE = 0 AND WO.OBJECT_TYPE = 0  INNER JOIN WF_RUN WR ON WR.OBJECT_ID = WO.TASK_ID AND WR.OBJECT_TYPE = 'TSK'  INNER JOIN WF_TEAM_STAGE_DET WTSD ON WR.WF_TEAM_ID = WTSD.WF_TEAM_ID  CROSS apply (SELECT TOP 1 WRSS.STAGE_ID, WRSS.RUN_ID,WRSS.ROUTING_ID,WRSS.CLOSED_ON  FROM   WF_RUN_STAGE_STATUS WRSS  WHERE  WRSS.RUN_ID = WR.RUN_ID  AND WRSS.STAGE_ID = WTSD.STAGE_ID  ORDER  BY WRSS.ACTIVATED_ON DESC)D  INNER JOIN WF_RUN_ROUTING_HISTORY WRRH ON D.RUN_ID = WRRH.RUN_ID AND D.ROUTING_ID = WRRH.ROUTING_ID AND D.STAGE_ID = WRRH.SENT_TO_STAGE_ID  INNER JOIN USER_MSTR UM ON UM.LOGIN_NAME = WRRH.SENT_TO  LEFT	JOIN DISCIPLINE_MSTR DM ON UM.DISPLN_CODE = DM.DISPLN_CODE  WHERE  DI.IDOC_ID = " + iDocId + "AND WRRH.ROUTE_SUB_TYPE = 2 ";
 
-                                oTools.GetData(oTools.Native, sSQL, ref dTemp, ref sErr);
+                                iRet = oTools.GetData(oTools.Native, sSQL, ref dTemp, ref sErr);
+                                if (iRet < 1)
+                                    throw new Exception(sErr);
 
                                 // The user is asked which stage details to use only when more than
                                 // one approver row came back. With a single row it is used as is.
@@ -184,7 +191,9 @@ namespace PDFViewer
                                         bool bStageCompeted = true;
                                         int iStageDetID = -1;
                                         string sCurrUsrStageName = string.Empty;
-                                        CurrUsrInActStage(iDocId, "DOC", ref bStageCompeted, ref iStageDetID, ref sCurrUsrStageName, ref sErr);
+                                        iRet = CurrUsrInActStage(iDocId, "DOC", ref bStageCompeted, ref iStageDetID, ref sCurrUsrStageName, ref sErr);
+                                        if (iRet < 1)
+                                            throw new Exception(sErr);
 
                                         for (int iRowCnt = 0; iRowCnt < dTemp.Tables[0].Rows.Count; iRowCnt++)
                                         {
@@ -206,11 +215,13 @@ namespace PDFViewer
                     }
                     // The template is copied out of the store under a name carrying iName, so
                     // repeated calls in one session do not write to the same file.
-                    sFileName = sFilePath + iName + "File1_12";
+                    sFileName = Path.Combine(sFilePath, iName + "File1_12");
                     // iFileId is set to the template's file id here, but Add_File overwrites it at
                     // the end.
                     iFileId = int.Parse(ds1.Tables[0].Rows[0]["FILE_ID"].ToString());
                     iRet = objFO.Copy(int.Parse(ds1.Tables[0].Rows[0]["FILE_ID"].ToString()), sFileName, ref sErr);
+                    if (iRet < 1)
+                        throw new Exception(sErr);
 
                 }
                 else
@@ -285,10 +296,10 @@ namespace PDFViewer
                 // The loaded file is copied into a new Bitmap, which is 32 bpp ARGB.
                 // Graphics.FromImage fails on indexed pixel formats, so this copy is what allows
                 // drawing on any template.
-                Bitmap imgPhoto = new Bitmap(Bitmap.FromFile(sFileName));
-                // The loop counts rows in ds1.Tables[0] but indexes the attribute rows in ds with
-                // the same counter.
-                for (iCount = 0; iCount < ds1.Tables[0].Rows.Count; iCount++)
+                using (Image oTemplate = Bitmap.FromFile(sFileName))
+                    imgPhoto = new Bitmap(oTemplate);
+                // The loop runs over the attribute rows, so a "Sign" row in any position is found.
+                for (iCount = 0; ds != null && ds.Tables.Count > 0 && iCount < ds.Tables[0].Rows.Count; iCount++)
                 {
                     if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
                     {
@@ -296,8 +307,7 @@ namespace PDFViewer
                         {
                             if (sImgLoc != string.Empty)
                             {
-                                Bitmap image = new Bitmap(sImgLoc);
-
+                                using (Bitmap image = new Bitmap(sImgLoc))
                                 using (Graphics gr = Graphics.FromImage(imgPhoto))
                                 {
 
@@ -618,6 +628,13 @@ namespace PDFViewer
                                 else
                                     continue;
                             }
+                            else if (ds.Tables[0].Rows[iCount]["ATTRIBUTE"].ToString() == "Sign")
+                            {
+                                // The signature image, when given, was drawn above; without one the
+                                // signed-by text is drawn here.
+                                bSingleFileUploaded = sImgLoc != string.Empty;
+                                sAttribute = "Signed By " + moViewInf.LoginUser;
+                            }
                             else
                             {
                                 // Workflow attributes are named "Stage:Field", for example
@@ -763,8 +780,8 @@ namespace PDFViewer
                                                         {
                                                             if (sUserFilePath.Trim().Length > 0)
                                                             {
-                                                                Image img = Image.FromFile(sUserFilePath);
-                                                                g.DrawImage(img, iXaxis, iYaxis);
+                                                                using (Image img = Image.FromFile(sUserFilePath))
+                                                                    g.DrawImage(img, iXaxis, iYaxis);
                                                                 // Setting the flag stops the shared block below from
                                                                 // drawing this attribute a second time at the
                                                                 // unshifted position.
@@ -834,8 +851,8 @@ namespace PDFViewer
                                     {
                                         if (sUserFilePath.Trim().Length > 0)
                                         {
-                                            Image img = Image.FromFile(sUserFilePath);
-                                            g.DrawImage(img, iXaxis, iYaxis);
+                                            using (Image img = Image.FromFile(sUserFilePath))
+                                                g.DrawImage(img, iXaxis, iYaxis);
                                         }
                                     }
                                     else
@@ -886,6 +903,8 @@ namespace PDFViewer
                 // sErr.
                 iRet = -1;
                 sErr = er.Message;
+                if (imgPhoto != null)
+                    imgPhoto.Dispose();
             }
             return iRet;
         }

@@ -76,23 +76,17 @@ namespace PDFViewer
                     bUsrInActStage = false;
                     goto L_End;
                 }
-                // When GUIDED_UNGUIDED is not 1, saSql still holds the WF_RUN query, so the second
-                // fetch below runs it again. STAGE_NAME is not one of its columns, so reading it
-                // further down throws and goes to the catch.
-                if (iGuidedUnguided == 1)
-                {
-                    // Unguided : To find Current Stage
+                // Guided or unguided : To find Current Stage
 
-                    oSb = new StringBuilder();
-                    oSb.Append("*,SELECT STAGE_NAME FROM WF_TEAM_STAGE_DET ");
-                    oSb.Append(" WHERE STAGE_ID IN(SELECT SENT_TO_STAGE_ID  ");
-                    oSb.Append(" FROM WF_RUN_ROUTING_HISTORY  ");
-                    // ROUTE_SUB_TYPE 2 with STATUS 0 selects the open routing entries. Their
-                    // target stages are then limited to the run's team.
-                    oSb.Append(" WHERE RUN_ID = " + iRunId.ToString().Trim() + " AND ROUTE_SUB_TYPE = 2 AND STATUS = 0) ");
-                    oSb.Append(" AND WF_TEAM_ID =  " + iRunAssoTeam.ToString().Trim());
-                    saSql[0] = oSb.ToString();
-                }
+                oSb = new StringBuilder();
+                oSb.Append("*,SELECT STAGE_NAME FROM WF_TEAM_STAGE_DET ");
+                oSb.Append(" WHERE STAGE_ID IN(SELECT SENT_TO_STAGE_ID  ");
+                oSb.Append(" FROM WF_RUN_ROUTING_HISTORY  ");
+                // ROUTE_SUB_TYPE 2 with STATUS 0 selects the open routing entries. Their
+                // target stages are then limited to the run's team.
+                oSb.Append(" WHERE RUN_ID = " + iRunId.ToString().Trim() + " AND ROUTE_SUB_TYPE = 2 AND STATUS = 0) ");
+                oSb.Append(" AND WF_TEAM_ID =  " + iRunAssoTeam.ToString().Trim());
+                saSql[0] = oSb.ToString();
 
                 ds = new DataSet();
                 iRet = oTools.GetData(oTools.Native, saSql, ref ds, ref rsErr);
@@ -160,6 +154,7 @@ namespace PDFViewer
                 surface = new Bitmap(surface, (int)textSize.Width, (int)textSize.Height);
                 //redeclare Graphics as the new image
                 //has been created
+                graph.Dispose();
                 graph = Graphics.FromImage(surface);
 
                 //set the basics for a good looking string
@@ -327,7 +322,7 @@ namespace PDFViewer
                                     // The same angle is written to the stamp's log row, found by
                                     // stamp and annotation id, so that the saved log follows the
                                     // on-screen rotation.
-                                    if (oDsLogData != null && oDsLogData.Tables.Count > 0 && oDsLogData.Tables[1].Rows.Count > 0)
+                                    if (oDsLogData != null && oDsLogData.Tables.Count > 1 && oDsLogData.Tables[1].Rows.Count > 0)
                                     {
                                         DataRow[] drlogArr = oDsLogData.Tables[1].Select("STAMP_ID=" + stampid + " AND ANNOTATION_ID ='" + selectedAnnotationunoteid + "'");
                                         if (drlogArr.Length > 0)
@@ -389,7 +384,7 @@ namespace PDFViewer
                                     }
                                     oAnnotation.Rotation = (PDFRotationMode)m_Angle;
 
-                                    if (oDsLogData != null && oDsLogData.Tables.Count > 0 && oDsLogData.Tables[1].Rows.Count > 0)
+                                    if (oDsLogData != null && oDsLogData.Tables.Count > 1 && oDsLogData.Tables[1].Rows.Count > 0)
                                     {
                                         DataRow[] drlogArr = oDsLogData.Tables[1].Select("STAMP_ID=" + stampid + " AND ANNOTATION_ID ='" + selectedAnnotationunoteid + "'");
                                         if (drlogArr.Length > 0)

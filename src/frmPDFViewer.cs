@@ -144,7 +144,9 @@ namespace PDFViewer
                     this.Show();
                 else
                 {
-                    this.SaveCurrentLoadedDocument();
+                    // A failed stamp is not saved, so bSuccess and Error still tell of the failure.
+                    if (moViewInf.bSuccess)
+                        this.SaveCurrentLoadedDocument();
                     this.Close();
                 }
             }
@@ -169,6 +171,8 @@ namespace PDFViewer
                 // AddNewStampDetailsTemp.
                 bUserInteractiveMode = true;
                 this.AddImageAsStamp();
+                if (!moViewInf.bSuccess)
+                    throw new Exception(moViewInf.Error);
 
                 // This keeps the image rectangle before it is overwritten. AddImageAsStamp has
                 // already replaced StampLocationRectangle with the rounded size actually used, so
@@ -231,9 +235,10 @@ namespace PDFViewer
 
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                moViewInf.bSuccess = false;
+                moViewInf.Error = ex.Message.ToString();
             }
 
         }
@@ -263,8 +268,13 @@ namespace PDFViewer
                     System.IO.File.Delete(s);
                 }
                 imgStamp.Save(s, System.Drawing.Imaging.ImageFormat.Bmp);
+                imgStamp.Dispose();
 
-                System.Drawing.Bitmap oBitMapStamp = new System.Drawing.Bitmap(s);
+                // The stamp is copied out of the temp file so that the file can be deleted.
+                System.Drawing.Bitmap oBitMapStamp;
+                using (System.Drawing.Bitmap oTempBitmap = new System.Drawing.Bitmap(s))
+                    oBitMapStamp = new System.Drawing.Bitmap(oTempBitmap);
+                System.IO.File.Delete(s);
 
 
                 // Same page-count rule as in AddImageAsStamp: StampPagecount when it fits and
@@ -307,8 +317,8 @@ namespace PDFViewer
                         stampAnnotation.Icon = PDFStampAnnotationIcon.Custom;
                         stampAnnotation.IconName = "Custom";
                         stampAnnotation.Opacity = moViewInf.ImageOpacity;
-                        // Printing-included stamps are marked Locked. All others are ReadOnly.
-                        stampAnnotation.Flags = moViewInf.stampIncludeWhilePrinting ? PDFAnnotationFlags.Locked : PDFAnnotationFlags.ReadOnly;
+                        // Printing-included stamps are marked Print. All others are ReadOnly.
+                        stampAnnotation.Flags = moViewInf.stampIncludeWhilePrinting ? PDFAnnotationFlags.Print : PDFAnnotationFlags.ReadOnly;
                         stampAnnotation.Rotation = oStampRotation;
                         stampAnnotation.DisplayRectangle = oDisplayRectangle;
 
@@ -346,7 +356,7 @@ namespace PDFViewer
                     stampAnnotation.Icon = PDFStampAnnotationIcon.Custom;
                     stampAnnotation.IconName = "Custom";
                     stampAnnotation.Opacity = moViewInf.ImageOpacity;
-                    stampAnnotation.Flags = moViewInf.stampIncludeWhilePrinting ? PDFAnnotationFlags.Locked : PDFAnnotationFlags.ReadOnly;
+                    stampAnnotation.Flags = moViewInf.stampIncludeWhilePrinting ? PDFAnnotationFlags.Print : PDFAnnotationFlags.ReadOnly;
                     stampAnnotation.Rotation = oStampRotation;
                     stampAnnotation.DisplayRectangle = oDisplayRectangle;
                     if (moViewInf.RemoveExistingstamps) // if required existing will stamps be removed
@@ -458,17 +468,21 @@ namespace PDFViewer
 
                     }
                     // The source image is re-saved as BMP and reloaded from that file, so the
-                    // appearance is always built from a bitmap read from disk.
+                    // appearance is always built from a bitmap read from disk. It is copied out of
+                    // the temp file so that the file can be deleted.
                     imgStamp.Save(s, System.Drawing.Imaging.ImageFormat.Bmp);
+                    imgStamp.Dispose();
 
-                    oBitMapStamp = new System.Drawing.Bitmap(s);
+                    using (System.Drawing.Bitmap oTempBitmap = new System.Drawing.Bitmap(s))
+                        oBitMapStamp = new System.Drawing.Bitmap(oTempBitmap);
+                    System.IO.File.Delete(s);
                 }
 
                 else
                 {
                     // With no image, the stamp is a bitmap of the "Signed by" text drawn at size
                     // 12.
-                    oBitMapStamp = Convert_Text_to_ImageReturnBMP("Signed by " + Username, "Thahoma", 12);
+                    oBitMapStamp = Convert_Text_to_ImageReturnBMP("Signed by " + Username, "Tahoma", 12);
 
                 }
 
@@ -564,7 +578,7 @@ namespace PDFViewer
                     stampAnnotation.Opacity = moViewInf.ImageOpacity;
                     // Logged stamp data can override the configured rotation. Only a row in table
                     // 1 that matches iStampID with TYPE 0 is read.
-                    if (oDsLogData != null && oDsLogData.Tables.Count > 0)
+                    if (oDsLogData != null && oDsLogData.Tables.Count > 1)
                     {
                         if (oDsLogData.Tables[1].Rows.Count > 0)
                         {

@@ -65,13 +65,15 @@ namespace PDFViewer.Tests
         }
 
         [Theory]
-        [InlineData("StampImage", "PDfView4Net_Errorlog.txt")]
-        [InlineData("AddImageAsStamp_backup", "errorlog.txt")]
-        public void MissingImage_FailsAndLogs(string sCall, string sLogName)
+        [InlineData("StampImage", "PDfView4Net_Errorlog.txt", true)]
+        [InlineData("StampImage", "PDfView4Net_Errorlog.txt", false)]
+        [InlineData("StampImageAndText", "PDfView4Net_Errorlog.txt", false)]
+        [InlineData("AddImageAsStamp_backup", "errorlog.txt", true)]
+        public void MissingImage_FailsAndLogs(string sCall, string sLogName, bool bShow)
         {
             string sLog = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, sLogName);
             File.Delete(sLog);
-            PDFViewInfo oInfo = new PDFViewInfo { FilePath = Helpers.WritePdf(1), ImageLocation = "/nonexistent/stamp.png", bShowImageStampedPdfFile = true };
+            PDFViewInfo oInfo = new PDFViewInfo { FilePath = Helpers.WritePdf(1), ImageLocation = "/nonexistent/stamp.png", bShowImageStampedPdfFile = bShow };
             frmPDFViewer oForm = new frmPDFViewer(oInfo);
 
             typeof(frmPDFViewer).GetMethod(sCall).Invoke(oForm, null);
