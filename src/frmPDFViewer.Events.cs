@@ -184,7 +184,7 @@ namespace PDFViewer
 
         #endregion
 
-        #region Eventes
+        #region Events
 
         private void toolStripZoomLabel_Click(object sender, EventArgs e)
         {
@@ -248,9 +248,9 @@ namespace PDFViewer
                 oDisplayRectangle.Left = int.Parse(Math.Round(e.Annotation.DisplayRectangle.Left).ToString());
                 oDisplayRectangle.Top = int.Parse(Math.Round(e.Annotation.DisplayRectangle.Top).ToString());
                 // The stamp rectangle is rounded to whole units before it is stored, for example
-                // Left 12.6 becomes 13, and then it is logged through AddDetailsForNewSatamp.
+                // Left 12.6 becomes 13, and then it is logged through AddDetailsForNewStamp.
                 moViewInf.StampLocationRectangle = new System.Drawing.Rectangle(int.Parse(Math.Round(oDisplayRectangle.Left).ToString()), int.Parse(Math.Round(oDisplayRectangle.Top).ToString()), int.Parse(Math.Round(oDisplayRectangle.Width).ToString()), int.Parse(Math.Round(oDisplayRectangle.Height).ToString()));
-                AddDetailsForNewSatamp(false, 0);
+                AddDetailsForNewStamp(false, 0);
             }
             catch
             { }
@@ -271,7 +271,7 @@ namespace PDFViewer
                 // Resize records the same rounded rectangle as a move does, so the logged size and
                 // place always match what is on screen.
                 moViewInf.StampLocationRectangle = new System.Drawing.Rectangle(int.Parse(Math.Round(oDisplayRectangle.Left).ToString()), int.Parse(Math.Round(oDisplayRectangle.Top).ToString()), int.Parse(Math.Round(oDisplayRectangle.Width).ToString()), int.Parse(Math.Round(oDisplayRectangle.Height).ToString()));
-                AddDetailsForNewSatamp(false, 0);
+                AddDetailsForNewStamp(false, 0);
             }
             catch
             { }
@@ -283,19 +283,19 @@ namespace PDFViewer
             try
             {
 
-                string selectedAnnotationunoteid = selectedAnnotation.ID;
+                string sSelectedAnnotationId = selectedAnnotation.ID;
                 if (oDtlogTemp != null && oDtlogTemp.Rows.Count > 0)
                 {
                     int stampid = -1;
                     // The first lookup gets the stamp id for the selected annotation. The second
                     // lookup narrows the rows to that stamp and annotation.
-                    DataRow[] drowStampArr = oDtlogTemp.Select("ID='" + selectedAnnotationunoteid + "'");
+                    DataRow[] drowStampArr = oDtlogTemp.Select("ID='" + sSelectedAnnotationId + "'");
                     if (drowStampArr.Length > 0)
                     {
 
                         stampid = (int)Int32.Parse(drowStampArr[0]["STAMP_ID"].ToString());
                         drowStampArr = null;
-                        drowStampArr = oDtlogTemp.Select("STAMP_ID='" + stampid + "' AND ID = '" + selectedAnnotationunoteid + "' ");
+                        drowStampArr = oDtlogTemp.Select("STAMP_ID='" + stampid + "' AND ID = '" + sSelectedAnnotationId + "' ");
                         if (drowStampArr != null && drowStampArr.Length > 0)
                         {
 
@@ -324,7 +324,7 @@ namespace PDFViewer
                                     // on-screen rotation.
                                     if (oDsLogData != null && oDsLogData.Tables.Count > 1 && oDsLogData.Tables[1].Rows.Count > 0)
                                     {
-                                        DataRow[] drlogArr = oDsLogData.Tables[1].Select("STAMP_ID=" + stampid + " AND ANNOTATION_ID ='" + selectedAnnotationunoteid + "'");
+                                        DataRow[] drlogArr = oDsLogData.Tables[1].Select("STAMP_ID=" + stampid + " AND ANNOTATION_ID ='" + sSelectedAnnotationId + "'");
                                         if (drlogArr.Length > 0)
                                             drlogArr[0]["ROTATE_ANGLE"] = m_Angle;
                                     }
@@ -349,20 +349,20 @@ namespace PDFViewer
             try
             {
 
-                string selectedAnnotationunoteid = selectedAnnotation.ID;
+                string sSelectedAnnotationId = selectedAnnotation.ID;
 
                 if (oDtlogTemp != null && oDtlogTemp.Rows.Count > 0)
                 {
 
                     int stampid = -1;
-                    DataRow[] drowStampArr = oDtlogTemp.Select("ID='" + selectedAnnotationunoteid + "'");
+                    DataRow[] drowStampArr = oDtlogTemp.Select("ID='" + sSelectedAnnotationId + "'");
                     if (drowStampArr.Length > 0)
                     {
 
 
                         stampid = (int)Int32.Parse(drowStampArr[0]["STAMP_ID"].ToString());
                         drowStampArr = null;
-                        drowStampArr = oDtlogTemp.Select("STAMP_ID='" + stampid + "' AND ID ='" + selectedAnnotationunoteid + "' ");
+                        drowStampArr = oDtlogTemp.Select("STAMP_ID='" + stampid + "' AND ID ='" + sSelectedAnnotationId + "' ");
                         if (drowStampArr != null && drowStampArr.Length > 0)
                         {
 
@@ -386,7 +386,7 @@ namespace PDFViewer
 
                                     if (oDsLogData != null && oDsLogData.Tables.Count > 1 && oDsLogData.Tables[1].Rows.Count > 0)
                                     {
-                                        DataRow[] drlogArr = oDsLogData.Tables[1].Select("STAMP_ID=" + stampid + " AND ANNOTATION_ID ='" + selectedAnnotationunoteid + "'");
+                                        DataRow[] drlogArr = oDsLogData.Tables[1].Select("STAMP_ID=" + stampid + " AND ANNOTATION_ID ='" + sSelectedAnnotationId + "'");
                                         if (drlogArr.Length > 0)
                                             drlogArr[0]["ROTATE_ANGLE"] = m_Angle;
                                     }

@@ -188,10 +188,10 @@ namespace PDFViewer
                                     // they are never drawn.
                                     if (iWfTeamID != 1)
                                     {
-                                        bool bStageCompeted = true;
+                                        bool bUsrInActStage = true;
                                         int iStageDetID = -1;
                                         string sCurrUsrStageName = string.Empty;
-                                        iRet = CurrUsrInActStage(iDocId, "DOC", ref bStageCompeted, ref iStageDetID, ref sCurrUsrStageName, ref sErr);
+                                        iRet = CurrUsrInActStage(iDocId, "DOC", ref bUsrInActStage, ref iStageDetID, ref sCurrUsrStageName, ref sErr);
                                         if (iRet < 1)
                                             throw new Exception(sErr);
 

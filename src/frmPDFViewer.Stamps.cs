@@ -16,7 +16,7 @@ namespace PDFViewer
 
         #region "Adding Function"
 
-        private void AddTextAsStamb()
+        private void AddTextAsStamp()
         {
             System.Text.StringBuilder sbErrorMsg = new System.Text.StringBuilder();
             try
@@ -25,7 +25,7 @@ namespace PDFViewer
                 int i = 0;
                 pageView.WorkMode = UserInteractiveWorkMode.None;
 
-                #region Initalize Stamp Values
+                #region Initialize Stamp Values
                 //rotation and location
                 PDFRotationMode oRotation = GetRotationAngle(this.moViewInf.RotationAngle);
                 DisplayRectangle oPointLocations = new DisplayRectangle();
@@ -209,8 +209,8 @@ namespace PDFViewer
                 moViewInf.Error = ex.Message.ToString();
                 // Failures are appended to a log file next to the application, so the message also
                 // survives after the form closes.
-                string strFilePath1 = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "PDfView4Net_Errorlog.txt");
-                System.IO.File.AppendAllText(@strFilePath1, sbErrorMsg.ToString() + "\r\n" + ex.Message.ToString() + "\r\n================" + DateTime.Now.ToString() + "=======END=============");
+                string sErrorLogPath = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "PDfView4Net_Errorlog.txt");
+                System.IO.File.AppendAllText(sErrorLogPath, sbErrorMsg.ToString() + "\r\n" + ex.Message.ToString() + "\r\n================" + DateTime.Now.ToString() + "=======END=============");
             }
         }
         #endregion
@@ -267,8 +267,8 @@ namespace PDFViewer
             {
                 moViewInf.bSuccess = false;
                 moViewInf.Error = ex.Message.ToString();
-                string strFilePath1 = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "PDfView4Net_Errorlog.txt");
-                System.IO.File.AppendAllText(@strFilePath1, sbErrorMsg.ToString() + "\r\n" + ex.Message.ToString() + "\r\n================" + DateTime.Now.ToString() + "=======END=============");
+                string sErrorLogPath = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "PDfView4Net_Errorlog.txt");
+                System.IO.File.AppendAllText(sErrorLogPath, sbErrorMsg.ToString() + "\r\n" + ex.Message.ToString() + "\r\n================" + DateTime.Now.ToString() + "=======END=============");
             }
         }
 
@@ -279,7 +279,7 @@ namespace PDFViewer
         /// </summary>
         private bool SaveCurrentDocumentWithChanges(ref string sPath)
         {
-            bool bSucess = false;
+            bool bSuccess = false;
             System.Text.StringBuilder sbErrorMsg = new System.Text.StringBuilder();
             try
             {
@@ -306,13 +306,13 @@ namespace PDFViewer
             
                 this.pdfView.Save(sPath);
 
-                bSucess = true;
+                bSuccess = true;
             }
             catch (Exception ex)
             {
                 
             }
-            return bSucess;
+            return bSuccess;
         }
         #endregion
 
@@ -408,7 +408,7 @@ namespace PDFViewer
         /// stamp, types 1 and 2 store the text as PURPOSE or DATE and add a location row, and type
         /// 0 updates the location of the moved stamp in place.
         /// </summary>
-        private void AddDetailsForNewSatamp(bool bNew, int iStampType)
+        private void AddDetailsForNewStamp(bool bNew, int iStampType)
         {
             try
             {
@@ -578,7 +578,7 @@ namespace PDFViewer
                             rectStamp = new System.Drawing.Rectangle(int.Parse(drCoord1[0]["LEFT"].ToString()), int.Parse(drCoord1[0]["TOP"].ToString()),
                                                                         int.Parse(drCoord1[0]["WIDTH"].ToString()), int.Parse(drCoord1[0]["HEIGHT"].ToString()));
                             moViewInf.StampLocationRectangle = rectStamp;
-                            AddTextAsStamb();
+                            AddTextAsStamp();
                             drCoord1 = null;
                         }
 
@@ -589,7 +589,7 @@ namespace PDFViewer
                             rectStamp = new System.Drawing.Rectangle(int.Parse(drCoord2[0]["LEFT"].ToString()), int.Parse(drCoord2[0]["TOP"].ToString()),
                                                                         int.Parse(drCoord2[0]["WIDTH"].ToString()), int.Parse(drCoord2[0]["HEIGHT"].ToString()));
                             moViewInf.StampLocationRectangle = rectStamp;
-                            AddTextAsStamb();
+                            AddTextAsStamp();
                             drCoord2 = null;
                         }
 
@@ -655,14 +655,14 @@ namespace PDFViewer
                         this.moViewInf.StampLocationRectangle = rectStamp;
                         this.moViewInf.AllowOnlyPrintMode = false;
                         this.moViewInf.StampText = drLog["PURPOSE"].ToString();
-                        AddTextAsStamb();
+                        AddTextAsStamp();
 
                         //Date
                         rectStamp = GetCoordinates(iStampID, 2);
                         this.moViewInf.StampLocationRectangle = rectStamp;
                         this.moViewInf.AllowOnlyPrintMode = false;
                         this.moViewInf.StampText = drLog["DATE"].ToString();
-                        AddTextAsStamb();
+                        AddTextAsStamp();
                     }
                 }
             }

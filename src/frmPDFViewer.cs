@@ -33,8 +33,8 @@ namespace PDFViewer
         private bool bSeal;
         private string sStampImageFilePath;
         private int pageRotationStamp;
-        private bool b;
-        private System.Drawing.Bitmap c;
+        private bool bIsForStamp;
+        private System.Drawing.Bitmap oBitmapOldStamp;
         private string sFileName;
 
         private enum eTrnStrRes
@@ -72,13 +72,13 @@ namespace PDFViewer
         }
         public bool bForStamp
         {
-            get { return b; }
-            set { b = value; }
+            get { return bIsForStamp; }
+            set { bIsForStamp = value; }
         }
         public System.Drawing.Bitmap BitmapOldStamp
         {
-            get { return c; }
-            set { c = value; }
+            get { return oBitmapOldStamp; }
+            set { oBitmapOldStamp = value; }
         }
         public frmPDFViewer(ref Tools oTools)
         {
@@ -116,7 +116,7 @@ namespace PDFViewer
             try
             {
                 pdfView.Load(moViewInf.FilePath);
-                this.AddTextAsStamb();
+                this.AddTextAsStamp();
 
                 // The stamped document is either shown non-modally or saved and the form closed
                 // without being displayed.
@@ -186,14 +186,14 @@ namespace PDFViewer
                 // Clearing is switched off so that adding the text stamp does not remove the image
                 // stamp just placed.
                 moViewInf.RemoveExistingstamps = false;
-                this.AddTextAsStamb();
+                this.AddTextAsStamp();
 
                 //date
                 moViewInf.StampLocationRectangle = new Rectangle(oStampBoundary.X, oStampBoundary.Y + oStampBoundary.Height, 100, 20);
                 moViewInf.StampText = moViewInf.CurrentDate;
                 // This stays off for the date as well, so all three stamps remain together.
                 moViewInf.RemoveExistingstamps = false;
-                this.AddTextAsStamb();
+                this.AddTextAsStamp();
                 moViewInf.bSuccess = true;
                 // The combined stamp is shown modally, so the call returns only after the user
                 // closes the viewer.
