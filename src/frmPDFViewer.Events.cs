@@ -293,7 +293,7 @@ namespace PDFViewer
                     if (drowStampArr.Length > 0)
                     {
 
-                        stampid = (int)Int32.Parse(drowStampArr[0]["STAMP_ID"].ToString());
+                        stampid = Int32.Parse(drowStampArr[0]["STAMP_ID"].ToString());
                         drowStampArr = null;
                         drowStampArr = oDtlogTemp.Select("STAMP_ID='" + stampid + "' AND ID = '" + sSelectedAnnotationId + "' ");
                         if (drowStampArr != null && drowStampArr.Length > 0)
@@ -360,7 +360,7 @@ namespace PDFViewer
                     {
 
 
-                        stampid = (int)Int32.Parse(drowStampArr[0]["STAMP_ID"].ToString());
+                        stampid = Int32.Parse(drowStampArr[0]["STAMP_ID"].ToString());
                         drowStampArr = null;
                         drowStampArr = oDtlogTemp.Select("STAMP_ID='" + stampid + "' AND ID ='" + sSelectedAnnotationId + "' ");
                         if (drowStampArr != null && drowStampArr.Length > 0)

@@ -229,7 +229,7 @@ namespace PDFViewer
                     // This is the fallback when no stamp master row is found: a bitmap beside the
                     // application, with Signature, UserName and Date stacked at X 20 and Y 16, 49
                     // and 74.
-                    sFileName = Path.Combine(oTools.ApplicationPath, "", "DefaultStamp.bmp");
+                    sFileName = Path.Combine(oTools.ApplicationPath, "DefaultStamp.bmp");
 
                     // The default attribute table has no IS_WF_ATTRIBUTE column. That is harmless
                     // only because none of its three attributes reaches the workflow branch that
@@ -653,7 +653,7 @@ namespace PDFViewer
                                             drStageDet = null;
                                             // Quotes are doubled because DataTable.Select parses
                                             // the stage name as a filter expression.
-                                            drStageDet = dTemp.Tables[0].Select("STAGE_NAME = '" + sArrStageDet[0].ToString().Replace("'", "''") + "'");
+                                            drStageDet = dTemp.Tables[0].Select("STAGE_NAME = '" + sArrStageDet[0].Replace("'", "''") + "'");
                                             if (drStageDet.Length > 0)
                                             {
                                                 // One stage can have several approver rows. Each is
@@ -665,7 +665,7 @@ namespace PDFViewer
                                                     sUserFileName = string.Empty;
                                                     sUserFilePath = string.Empty;
                                                     sWfAttr = string.Empty;
-                                                    sWfAttr = sArrStageDet[1].ToString();
+                                                    sWfAttr = sArrStageDet[1];
                                                     switch (sWfAttr)
                                                     {
                                                         case "User":

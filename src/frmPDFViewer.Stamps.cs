@@ -205,12 +205,11 @@ namespace PDFViewer
             catch (Exception ex)
             {
                 moViewInf.bSuccess = false;
-                moViewInf.bSuccess = false;
-                moViewInf.Error = ex.Message.ToString();
+                moViewInf.Error = ex.Message;
                 // Failures are appended to a log file next to the application, so the message also
                 // survives after the form closes.
                 string sErrorLogPath = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "PDfView4Net_Errorlog.txt");
-                System.IO.File.AppendAllText(sErrorLogPath, sbErrorMsg.ToString() + "\r\n" + ex.Message.ToString() + "\r\n================" + DateTime.Now.ToString() + "=======END=============");
+                System.IO.File.AppendAllText(sErrorLogPath, sbErrorMsg.ToString() + "\r\n" + ex.Message + "\r\n================" + DateTime.Now.ToString() + "=======END=============");
             }
         }
         #endregion
@@ -266,9 +265,9 @@ namespace PDFViewer
             catch (Exception ex)
             {
                 moViewInf.bSuccess = false;
-                moViewInf.Error = ex.Message.ToString();
+                moViewInf.Error = ex.Message;
                 string sErrorLogPath = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "PDfView4Net_Errorlog.txt");
-                System.IO.File.AppendAllText(sErrorLogPath, sbErrorMsg.ToString() + "\r\n" + ex.Message.ToString() + "\r\n================" + DateTime.Now.ToString() + "=======END=============");
+                System.IO.File.AppendAllText(sErrorLogPath, sbErrorMsg.ToString() + "\r\n" + ex.Message + "\r\n================" + DateTime.Now.ToString() + "=======END=============");
             }
         }
 
@@ -534,7 +533,7 @@ namespace PDFViewer
             catch (Exception ex)
             {
                 moViewInf.bSuccess = false;
-                moViewInf.Error = ex.Message.ToString();
+                moViewInf.Error = ex.Message;
             }
         }
         #endregion

@@ -1,6 +1,5 @@
 using O2S.Components.PDFView4NET;
 using O2S.Components.PDFView4NET.Annotations;
-using PDFViewer;
 using Shared;
 using System;
 using System.IO;
@@ -162,7 +161,6 @@ namespace PDFViewer
             // Success is reset up front and set true only after the image, the text and the date
             // have all been added. Any exception leaves it false, with the message in Error.
             moViewInf.bSuccess = false;
-            string SomeOtherError = string.Empty;
             try
             {
 
@@ -207,7 +205,7 @@ namespace PDFViewer
             }
             catch (Exception ex)
             {
-                moViewInf.Error = ex.Message.ToString();
+                moViewInf.Error = ex.Message;
                 moViewInf.bSuccess = false;
 
 
@@ -228,9 +226,9 @@ namespace PDFViewer
                 oDsLogData = moViewInf.StamplogData;
                 pdfView.Load(moViewInf.FilePath);
                 // ImageLocation is kept and restored because AddExistingStampToPDF_Signature changes it.
-                string s = moViewInf.ImageLocation;
+                string sImageLocation = moViewInf.ImageLocation;
                 AddExistingStampToPDF_Signature();
-                moViewInf.ImageLocation = s;
+                moViewInf.ImageLocation = sImageLocation;
                 this.ShowDialog();
 
 
@@ -238,7 +236,7 @@ namespace PDFViewer
             catch (Exception ex)
             {
                 moViewInf.bSuccess = false;
-                moViewInf.Error = ex.Message.ToString();
+                moViewInf.Error = ex.Message;
             }
 
         }
@@ -252,7 +250,7 @@ namespace PDFViewer
                 pdfView.Load(moViewInf.FilePath);
                 if (moViewInf.bShowImageStampedPdfFile)
                     this.Show();
-                string s = string.Empty;
+                string sTempFilePath = string.Empty;
 
 
 
@@ -262,19 +260,19 @@ namespace PDFViewer
                 // The dot is removed from the random name so that the file carries only the .bmp
                 // extension.
                 sTempFileName = sTempFileName.Replace(".", "");
-                s = System.IO.Path.Combine(System.IO.Path.GetTempPath(), sTempFileName + ".bmp");
-                if (System.IO.File.Exists(s))
+                sTempFilePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), sTempFileName + ".bmp");
+                if (System.IO.File.Exists(sTempFilePath))
                 {
-                    System.IO.File.Delete(s);
+                    System.IO.File.Delete(sTempFilePath);
                 }
-                imgStamp.Save(s, System.Drawing.Imaging.ImageFormat.Bmp);
+                imgStamp.Save(sTempFilePath, System.Drawing.Imaging.ImageFormat.Bmp);
                 imgStamp.Dispose();
 
                 // The stamp is copied out of the temp file so that the file can be deleted.
                 System.Drawing.Bitmap oBitMapStamp;
-                using (System.Drawing.Bitmap oTempBitmap = new System.Drawing.Bitmap(s))
+                using (System.Drawing.Bitmap oTempBitmap = new System.Drawing.Bitmap(sTempFilePath))
                     oBitMapStamp = new System.Drawing.Bitmap(oTempBitmap);
-                System.IO.File.Delete(s);
+                System.IO.File.Delete(sTempFilePath);
 
 
                 // Same page-count rule as in AddImageAsStamp: StampPagecount when it fits and
@@ -386,7 +384,7 @@ namespace PDFViewer
                 // With no SavedPath, the output goes to the temp folder under the source file's
                 // name.
                 if (moViewInf.SavedPath == null || moViewInf.SavedPath.Length == 0)
-                    sPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(s), System.IO.Path.GetFileName(moViewInf.FilePath));
+                    sPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(sTempFilePath), System.IO.Path.GetFileName(moViewInf.FilePath));
                 else
                     sPath = moViewInf.SavedPath;
 
@@ -419,10 +417,10 @@ namespace PDFViewer
                 {
                     this.Close();
                     moViewInf.bSuccess = false;
-                    moViewInf.Error = ex.Message.ToString();
+                    moViewInf.Error = ex.Message;
                     // Errors are appended to errorlog.txt in the application folder, each entry
                     // closed by an END line.
-                    System.IO.File.AppendAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "errorlog.txt"), oErrorSB.ToString() + "\r\n" + ex.Message.ToString() + "\r\n=======================END=============");
+                    System.IO.File.AppendAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "errorlog.txt"), oErrorSB.ToString() + "\r\n" + ex.Message + "\r\n=======================END=============");
                 }
                 finally
                 {
@@ -446,7 +444,7 @@ namespace PDFViewer
                 System.Drawing.Bitmap oBitMapStamp = null;
                 if (bHasImage)
                 {
-                    string s = string.Empty;
+                    string sTempFilePath = string.Empty;
 
 
 
@@ -454,12 +452,12 @@ namespace PDFViewer
                     string sTempFileName = System.IO.Path.GetRandomFileName();
 
                     sTempFileName = sTempFileName.Replace(".", "");
-                    s = System.IO.Path.Combine(System.IO.Path.GetTempPath(), sTempFileName + ".bmp");
-                    if (System.IO.File.Exists(s))
+                    sTempFilePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), sTempFileName + ".bmp");
+                    if (System.IO.File.Exists(sTempFilePath))
                     {
                         try
                         {
-                            System.IO.File.Delete(s);
+                            System.IO.File.Delete(sTempFilePath);
                         }
                         finally
                         {
@@ -470,12 +468,12 @@ namespace PDFViewer
                     // The source image is re-saved as BMP and reloaded from that file, so the
                     // appearance is always built from a bitmap read from disk. It is copied out of
                     // the temp file so that the file can be deleted.
-                    imgStamp.Save(s, System.Drawing.Imaging.ImageFormat.Bmp);
+                    imgStamp.Save(sTempFilePath, System.Drawing.Imaging.ImageFormat.Bmp);
                     imgStamp.Dispose();
 
-                    using (System.Drawing.Bitmap oTempBitmap = new System.Drawing.Bitmap(s))
+                    using (System.Drawing.Bitmap oTempBitmap = new System.Drawing.Bitmap(sTempFilePath))
                         oBitMapStamp = new System.Drawing.Bitmap(oTempBitmap);
-                    System.IO.File.Delete(s);
+                    System.IO.File.Delete(sTempFilePath);
                 }
 
                 else
@@ -625,7 +623,7 @@ namespace PDFViewer
                     }
                     else
                     {
-                        // With no log data, the rotation set at 514 still applies.
+                        // With no log data, the rotation from RotationAngle still applies.
                         stampAnnotation.DisplayRectangle = oDisplayRectangle;
                     }
 
@@ -681,10 +679,10 @@ namespace PDFViewer
                 try
                 {
                     moViewInf.bSuccess = false;
-                    moViewInf.Error = ex.Message.ToString();
+                    moViewInf.Error = ex.Message;
                     // The failure is logged with a timestamp to PDfView4Net_Errorlog.txt next to
                     // the application, and the message is handed back through Error.
-                    System.IO.File.AppendAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PDfView4Net_Errorlog.txt"), oErrorSB.ToString() + "\r\n" + ex.Message.ToString() + "\r\n================" + System.DateTime.Now.ToString() + "=======END=============");
+                    System.IO.File.AppendAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PDfView4Net_Errorlog.txt"), oErrorSB.ToString() + "\r\n" + ex.Message + "\r\n================" + System.DateTime.Now.ToString() + "=======END=============");
                 }
                 finally
                 {
