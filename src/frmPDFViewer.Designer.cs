@@ -9,7 +9,7 @@ namespace PDFViewer
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            this.pdfView = new O2S.Components.PDFView4NET.PDFDocument();
+            this.pdfDocument = new O2S.Components.PDFView4NET.PDFDocument();
             this.pageView = new O2S.Components.PDFView4NET.PDFPageView();
             this.toolStrip = new System.Windows.Forms.ToolStrip();
             this.toolStripZoomLabel = new System.Windows.Forms.ToolStripLabel();
@@ -25,7 +25,7 @@ namespace PDFViewer
             // 
             this.pageView.ContextMenuStrip = this.ctxMenuAnnotation;
             this.pageView.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.pageView.Document = this.pdfView;
+            this.pageView.Document = this.pdfDocument;
             this.pageView.Name = "pageView";
             this.pageView.AfterAnnotationAdd += new System.EventHandler<O2S.Components.PDFView4NET.AfterAnnotationAddEventArgs>(this.pageView_AfterAnnotationAdd);
             this.pageView.AfterAnnotationMove += new System.EventHandler<O2S.Components.PDFView4NET.AfterAnnotationMoveEventArgs>(this.pageView_AfterAnnotationMove);

@@ -255,7 +255,7 @@ namespace PDFViewer
                     }
                 }
 
-                this.pdfView.Save(sPath);
+                this.pdfDocument.Save(sPath);
 
                 moViewInf.SavedPath = sPath;
 
@@ -303,7 +303,7 @@ namespace PDFViewer
                 }
 
             
-                this.pdfView.Save(sPath);
+                this.pdfDocument.Save(sPath);
 
                 bSuccess = true;
             }

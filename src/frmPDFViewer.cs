@@ -11,7 +11,7 @@ namespace PDFViewer
 {
     public partial class frmPDFViewer : Form, IMessageFilter
     {
-        private PDFDocument pdfView;
+        private PDFDocument pdfDocument;
 
         #region Fields
         private PDFViewInfo moViewInf;
@@ -55,7 +55,7 @@ namespace PDFViewer
             set
             {
                 sFileName = value;
-                pdfView.Load(sFileName);
+                pdfDocument.Load(sFileName);
             }
         }
 
@@ -103,7 +103,7 @@ namespace PDFViewer
 
         public void View()
         {
-            pdfView.Load(moViewInf.FilePath);
+            pdfDocument.Load(moViewInf.FilePath);
 
             // ShowDialog blocks until the viewer is closed.
             this.ShowDialog();
@@ -114,7 +114,7 @@ namespace PDFViewer
         {
             try
             {
-                pdfView.Load(moViewInf.FilePath);
+                pdfDocument.Load(moViewInf.FilePath);
                 this.AddTextAsStamp();
 
                 // The stamped document is either shown non-modally or saved and the form closed
@@ -136,7 +136,7 @@ namespace PDFViewer
         {
             try
             {
-                pdfView.Load(moViewInf.FilePath);
+                pdfDocument.Load(moViewInf.FilePath);
                 this.AddImageAsStamp();
 
                 if (moViewInf.bShowImageStampedPdfFile)
@@ -164,7 +164,7 @@ namespace PDFViewer
             try
             {
 
-                pdfView.Load(moViewInf.FilePath);
+                pdfDocument.Load(moViewInf.FilePath);
                 // Interactive mode makes AddImageAsStamp record each new stamp through
                 // AddNewStampDetailsTemp.
                 bUserInteractiveMode = true;
@@ -224,7 +224,7 @@ namespace PDFViewer
                 // Interactive stamping always shows the viewer rather than saving silently.
                 moViewInf.bShowImageStampedPdfFile = true;
                 oDsLogData = moViewInf.StamplogData;
-                pdfView.Load(moViewInf.FilePath);
+                pdfDocument.Load(moViewInf.FilePath);
                 // ImageLocation is kept and restored because AddExistingStampToPDF_Signature changes it.
                 string sImageLocation = moViewInf.ImageLocation;
                 AddExistingStampToPDF_Signature();
@@ -247,7 +247,7 @@ namespace PDFViewer
 
             try
             {
-                pdfView.Load(moViewInf.FilePath);
+                pdfDocument.Load(moViewInf.FilePath);
                 if (moViewInf.bShowImageStampedPdfFile)
                     this.Show();
                 string sTempFilePath = string.Empty;
@@ -402,7 +402,7 @@ namespace PDFViewer
 
                     }
                 }
-                pdfView.Save(sPath);
+                pdfDocument.Save(sPath);
                 moViewInf.bSuccess = true;
                 // SavedPath is updated so the caller learns where the file was written.
                 moViewInf.SavedPath = sPath;
