@@ -409,7 +409,7 @@ namespace PDFViewer
         private void GetDocStamps(int iDocID, ref System.Data.DataTable oDtDocStamp, ref string sErr)
         {
             string[] saSql = new string[3];
-            int iRet = -1;
+            int iRet = (int)eTrnStrRes.Error;
             DataSet ds = new DataSet();
             try
             {

@@ -30,7 +30,7 @@ namespace PDFViewer
             string[] sSQL = new string[5];
             FileManager.FileManager objFO = new FileManager.FileManager(ref oTools);
             sErr = string.Empty;            
-            int iRet = -1;
+            int iRet = (int)eTrnStrRes.Error;
             int iDocWfTeamID = -1;
             string sAttribute = string.Empty;
             int iSize = 10;
@@ -894,14 +894,14 @@ namespace PDFViewer
                 if (iRet < 1)
                     throw new Exception(sErr);
                 imgPhoto.Dispose();
-                iRet = 1;
+                iRet = (int)eTrnStrRes.Success;
 
             }
             catch (Exception er)
             {
                 // Every failure, a cancel included, returns -1 with only the exception message in
                 // sErr.
-                iRet = -1;
+                iRet = (int)eTrnStrRes.Error;
                 sErr = er.Message;
                 if (imgPhoto != null)
                     imgPhoto.Dispose();
